@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.IO.Pipes;
+using System.Diagnostics;
+using IL.Common;
+
+namespace IxviTra.Adapter.MsgToSIServer
+{
+    public class ServiceStatusPublishManager
+    {
+        /// <summary>
+        /// The queue is capped at this many entries; the oldest is dropped once the cap is
+        /// exceeded.
+        /// </summary>
+        const int MAX_LENGTH = 1000;
+        const string PIPENAME = ApplictStatic.ServerName;
+        //Array of service messages
+        private List<LogEventArgs> _msgs;
+        //Worker that publishes the messages
+        private ManagerImple _managerImp;
+        //Constructor for service messages
+        protected ServiceStatusPublishManager()
+        {
+            //Setup the worker thread
+            _managerImp = new ManagerImple(this);
+            //Setup the service messages queue
+            _msgs = new List<LogEventArgs>();
+        }
+        //Singleton
+        public static readonly ServiceStatusPublishManager Instance = new ServiceStatusPublishManager();
+
+        //Method to append a service status message to the trace queue
+        public void AppendMessage(LogEventArgs msg)
+        {
+            lock (this)
+            {
+                _msgs.Add(msg);
+            }
+            // Count is read outside the lock, so concurrent appends can each see the overflow and
+            // each drop one entry.
+            if (_msgs.Count > MAX_LENGTH)
+            {
+                lock (this)
+                {
+                    _msgs.RemoveAt(0);
+                }
+            }
+        }
+
+        //Returns a a service status message from the queue
+        public LogEventArgs GetMessage()
+        {
+            LogEventArgs msg;
+            //lock the queue when accessing
+            lock (this)
+            {
+                if (_msgs.Count <= 0)
+                    return null;
+
+                //Grab the message from the top of the queue
+                msg = _msgs[_msgs.Count - 1];
+
+                // Remove searches by equality from the front; with distinct event objects this
+                // removes the same last entry.
+                _msgs.Remove(msg);
+                return msg;
+            }
+        }
+        #region Nested
+        //Class that implements the main manager functionality
+        class ManagerImple
+        {
+            //Reference to parent trace object
+            private ServiceStatusPublishManager _trace;
+
+            //The main thread
+            private System.Threading.Thread _thread;
+
+           
+            //Constructor 
+            public ManagerImple(ServiceStatusPublishManager trace)
+            {
+                _trace = trace;
+
+                //Create the thread that will process client connections
+                _thread = new System.Threading.Thread(
+                    new System.Threading.ParameterizedThreadStart(
+                    WriteServiceStatus)
+                    );
+                // The publishing thread starts as soon as the singleton is created, with the first
+                // AppendMessage call, and runs for the life of the process.
+                _thread.Start();
+            }
+            //Thread method that publishes server status to clients
+            private void WriteServiceStatus(object stats)
+            {
+                // After any disconnect or pipe error a fresh pipe instance is created, so clients
+                // can reconnect indefinitely.
+                while (true)
+                {
+                    try
+                    {
+                        // Message mode makes each Write arrive as one separate message; up to ten
+                        // instances of this pipe name may exist at once.
+                        using (var serverStream = new NamedPipeServerStream(PIPENAME, 
+                            PipeDirection.InOut, 10, PipeTransmissionMode.Message))
+                        {
+                            serverStream.WaitForConnection();
+                            while (serverStream.IsConnected)
+                            {
+                                Debug.WriteLine("serverStream.IsConnected", PIPENAME);
+                                bool issucc = false;
+                                LogEventArgs log = null;
+                                // Drains the whole queue while the client stays connected; each
+                                // message taken here is gone and will not reach a later client.
+                                while ((log = _trace.GetMessage()) != null)
+                                {
+                                    // "Success" is true when ErrorMsg is empty, and the error text
+                                    // is appended only in the failure case.
+                                    var msg = string.Format("时间:{0}  是否成功:{1} 消息ID:{2} 消息内容:{3}  ",
+                                        log.LogTime,
+                                        string.IsNullOrEmpty(log.LogModel.ErrorMsg),
+                                        log.LogModel.MessageID,
+                                        log.LogModel.Message);
+                                    if (!string.IsNullOrEmpty(log.LogModel.ErrorMsg))
+                                    {
+                                        msg += " 错误消息:" + log.LogModel.ErrorMsg;
+                                    }
+                                    var bytes = Encoding.UTF8.GetBytes(msg);
+                                    serverStream.Write(bytes, 0, bytes.Length);
+                                    serverStream.Flush();
+                                    issucc = true;
+                                    // A 100 ms pause between messages spaces out the writes to the
+                                    // client.
+                                    System.Threading.Thread.Sleep(100);
+                                }
+                                if (!issucc)
+                                {
+                                    // Sent when the queue was empty on this pass, so the client
+                                    // still gets a heartbeat, followed by a ten second wait.
+                                    var bytes = Encoding.UTF8.GetBytes("无消息输出");
+                                    serverStream.Write(bytes, 0, bytes.Length);
+                                    serverStream.Flush();
+                                    System.Threading.Thread.Sleep(10 * 1000);//10秒后继续输出
+                                }
+                                System.Threading.Thread.Sleep(1000);//1秒后继续输出
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // Write failures after a client disconnects land here, and the outer loop
+                        // then opens a new pipe.
+                        Debug.WriteLine(ex.ToString(), PIPENAME);
+                    }
+                }
+                
+            }
+        }
+        #endregion
+    }
+}
