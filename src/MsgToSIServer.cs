@@ -55,7 +55,7 @@ namespace IxviTra.Adapter.MsgToSIServer
             {
                 // The scanner and its native dependencies load from the "UE" subfolder beside the
                 // executable, so that folder is appended to this process's PATH before Start.
-                var runDir = Path.Combine(Application.StartupPath, dlls[0]);
+                var runDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dlls[0]);
                 var path = Environment.GetEnvironmentVariable("path") + ";" + runDir;
                 Environment.SetEnvironmentVariable("path", path);
                 // Each scanner result is routed through sp_MessageLog into the shared status

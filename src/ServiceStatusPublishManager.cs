@@ -60,10 +60,7 @@ namespace IxviTra.Adapter.MsgToSIServer
                     return null;
 
                 //Grab the message from the top of the queue
-                msg = _msgs[_msgs.Count - 1];
-
-                // Remove searches by equality from the front; with distinct event objects this
-                // removes the same last entry.
+                msg = _msgs[0];
                 _msgs.Remove(msg);
                 return msg;
             }
@@ -90,7 +87,9 @@ namespace IxviTra.Adapter.MsgToSIServer
                     WriteServiceStatus)
                     );
                 // The publishing thread starts as soon as the singleton is created, with the first
-                // AppendMessage call, and runs for the life of the process.
+                // AppendMessage call, and runs for the life of the process as a background thread,
+                // so that it does not keep the process alive after the service stops.
+                _thread.IsBackground = true;
                 _thread.Start();
             }
             //Thread method that publishes server status to clients
@@ -102,10 +101,10 @@ namespace IxviTra.Adapter.MsgToSIServer
                 {
                     try
                     {
-                        // Message mode makes each Write arrive as one separate message; up to ten
-                        // instances of this pipe name may exist at once.
+                        // Byte mode, the only one Mono supports on Linux; each Write is flushed and
+                        // followed by a pause. Up to ten instances of this pipe name may exist at once.
                         using (var serverStream = new NamedPipeServerStream(PIPENAME, 
-                            PipeDirection.InOut, 10, PipeTransmissionMode.Message))
+                            PipeDirection.InOut, 10, PipeTransmissionMode.Byte))
                         {
                             serverStream.WaitForConnection();
                             while (serverStream.IsConnected)
