@@ -37,12 +37,7 @@ namespace IxviTra.Adapter.MsgToSIServer
             lock (this)
             {
                 _msgs.Add(msg);
-            }
-            // Count is read outside the lock, so concurrent appends can each see the overflow and
-            // each drop one entry.
-            if (_msgs.Count > MAX_LENGTH)
-            {
-                lock (this)
+                if (_msgs.Count > MAX_LENGTH)
                 {
                     _msgs.RemoveAt(0);
                 }
