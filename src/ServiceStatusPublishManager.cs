@@ -108,7 +108,7 @@ namespace IxviTra.Adapter.MsgToSIServer
                                 bool issucc = false;
                                 LogEventArgs log = null;
                                 // Drains the whole queue while the client stays connected; each
-                                // message taken here is gone and will not reach a later client.
+                                // message sent here is gone and will not reach a later client.
                                 while ((log = _trace.GetMessage()) != null)
                                 {
                                     // "Success" is true when ErrorMsg is empty, and the error text
@@ -123,8 +123,21 @@ namespace IxviTra.Adapter.MsgToSIServer
                                         msg += " 错误消息:" + log.LogModel.ErrorMsg;
                                     }
                                     var bytes = Encoding.UTF8.GetBytes(msg);
-                                    serverStream.Write(bytes, 0, bytes.Length);
-                                    serverStream.Flush();
+                                    try
+                                    {
+                                        serverStream.Write(bytes, 0, bytes.Length);
+                                        serverStream.Flush();
+                                    }
+                                    catch
+                                    {
+                                        // The client is gone: the message goes back to the front
+                                        // of the queue for the next client.
+                                        lock (_trace)
+                                        {
+                                            _trace._msgs.Insert(0, log);
+                                        }
+                                        throw;
+                                    }
                                     issucc = true;
                                     // A 100 ms pause between messages spaces out the writes to the
                                     // client.

@@ -99,8 +99,11 @@ public class MsgToSIServerTests
             Assert.Equal("无消息输出", read());
         }
         // The publisher finds the client gone only at its next write, after its ten second pause;
-        // wait that out so no later test's message goes to the closed pipe.
+        // the status it could not send stays queued for the next client.
+        var third = Log("3", "third", null);
+        Queue.AppendMessage(third);
         Thread.Sleep(12 * 1000);
+        Assert.Same(third, Queue.GetMessage());
     }
 
     [Fact]
