@@ -11,7 +11,7 @@ namespace IxviTra.Adapter.MsgToSIServer
     public partial class MsgToSIServer : ServiceBase
     {
         bool _addPool = false;
-        IxviTra.Adapter.Scanner.Scaner scanner = new IxviTra.Adapter.Scanner.Scaner();
+        Scaner scanner = new Scaner();
         public MsgToSIServer()
         {
             InitializeComponent();
