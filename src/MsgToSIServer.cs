@@ -5,7 +5,6 @@ using System.ServiceProcess;
 using System.Threading;
 using IxviTra.Adapter.Scanner;
 using IL.Common;
-using System.Windows.Forms;
 namespace IxviTra.Adapter.MsgToSIServer
 {
     public partial class MsgToSIServer : ServiceBase

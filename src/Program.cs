@@ -1,4 +1,3 @@
-using System.Configuration.Install;
 using System.ServiceProcess;
 
 namespace IxviTra.Adapter.MsgToSIServer
