@@ -44,7 +44,7 @@ namespace IxviTra.Adapter.MsgToSIServer
             }
         }
 
-        //Returns a a service status message from the queue
+        //Returns a service status message from the queue
         public LogEventArgs GetMessage()
         {
             LogEventArgs msg;
